@@ -215,6 +215,15 @@ namespace PocketDB
 			base.Dispose( disposing );
 		}
 
+		/// <summary>
+		/// The main entry point for the application.
+		/// </summary>
+		[STAThread]
+		static void Main() 
+		{
+			Application.Run(new frmMain());
+		}
+
 		#region Windows Form Designer generated code
 		/// <summary>
 		/// Required method for Designer support - do not modify
@@ -804,7 +813,7 @@ namespace PocketDB
 			this.ofdFileDialog.InitialDirectory =  Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
 			if (this.ofdFileDialog.ShowDialog() == DialogResult.OK) {
 				this.nomeFile = this.ofdFileDialog.FileName;
-				KBDB.kbdb data = new KBDB.kbdb();
+				KBDB.DataSetFile data = new KBDB.DataSetFile();
 				data.loadFile(this.nomeFile);
 				this.dsData = data.dsData;
 				data = null;
@@ -814,7 +823,7 @@ namespace PocketDB
 
 		private void miSalva_Click(object sender, System.EventArgs e)
 		{
-			KBDB.kbdb data = new KBDB.kbdb();
+			KBDB.DataSetFile data = new KBDB.DataSetFile();
 			data.saveFile(this.nomeFile, dsData);
 			data = null;
 			// Returning to Caricato after a save re-enables Salva and hides the open panel.
