@@ -494,21 +494,28 @@ namespace KBDB
 						switch (dtTemp.Columns[iPos].DataType.ToString())
 						{
 							case "System.Boolean":
+								if (aoRow[iPos].ToString() == "")
+									aoRow[iPos] = "false";
 								aoRow[iPos] = Convert.ToBoolean(aoRow[iPos].ToString());
 								break;
 
 							case "System.Byte":
+								if (aoRow[iPos].ToString() == "")
+									aoRow[iPos] = "0";
 								aoRow[iPos] = Convert.ToByte(aoRow[iPos].ToString());
 								break;
 
 							case "System.Char":
-								aoRow[iPos] = Convert.ToChar(aoRow[iPos].ToString());
+								if (aoRow[iPos].ToString() == "")
+									aoRow[iPos] = DBNull.Value;
+								else
+									aoRow[iPos] = Convert.ToChar(aoRow[iPos].ToString());
 								break;
 
 							case "System.Double":
-								// DBNull was saved as an empty string. For the numeric types that
-								// check for it, such a cell reads back as 0. Parsing uses the
-								// current culture, as ToString did when saving.
+								// DBNull was saved as an empty string. Such a cell reads back as 0
+								// for the numeric types, false for Boolean and an empty cell for
+								// Char. Parsing uses the current culture, as ToString did when saving.
 								if (aoRow[iPos].ToString() == "")
 									aoRow[iPos] = "0";
 								aoRow[iPos] = Convert.ToDouble(aoRow[iPos].ToString());
@@ -533,6 +540,8 @@ namespace KBDB
 								break;
 
 							case "System.SByte":
+								if (aoRow[iPos].ToString() == "")
+									aoRow[iPos] = "0";
 								aoRow[iPos] = Convert.ToSByte(aoRow[iPos].ToString());
 								break;
 

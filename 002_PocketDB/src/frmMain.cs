@@ -810,7 +810,7 @@ namespace PocketDB
 		private void miApri_Click(object sender, System.EventArgs e)
 		{
 			// The dialog opens in the folder holding the executable.
-			this.ofdFileDialog.InitialDirectory =  Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+			this.ofdFileDialog.InitialDirectory =  Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			if (this.ofdFileDialog.ShowDialog() == DialogResult.OK) {
 				this.nomeFile = this.ofdFileDialog.FileName;
 				KBDB.DataSetFile data = new KBDB.DataSetFile();
@@ -883,7 +883,7 @@ namespace PocketDB
 			DataGridCell cella = this.dgData.CurrentCell;
 			// Setting Text fires txtDataEdit_TextChanged, which writes the same value back into
 			// the cell.
-			this.txtDataEdit.Text = dgData[cella.RowNumber, cella.ColumnNumber].ToString();
+			this.txtDataEdit.Text = Convert.ToString(dgData[cella.RowNumber, cella.ColumnNumber]);
 		}
 
 		/// <summary>
@@ -895,6 +895,7 @@ namespace PocketDB
 			try {
 				DataGridCell cella = this.dgData.CurrentCell;
 				dgData[cella.RowNumber, cella.ColumnNumber] =  txtDataEdit.Text;
+				this.stato = kbStatoApplicazione.Modificato;
 			}
 			catch (Exception) {
 			}
@@ -906,6 +907,7 @@ namespace PocketDB
 			DataTable tab = (DataTable) this.dgData.DataSource;
 			DataRow riga = tab.NewRow();
 			tab.Rows.Add(riga);
+			this.stato = kbStatoApplicazione.Modificato;
 			// Moves the grid to the row just added, which is always the last one.
 			dgData.CurrentRowIndex = ((DataTable) dgData.DataSource).Rows.Count-1;
 							
@@ -920,8 +922,13 @@ namespace PocketDB
 				string campiTxt = string.Empty;
 				string campiFilter = string.Empty;
 				for (int c=0; c<tab.Columns.Count; c++) {
-					campiTxt += tab.Columns[c].ColumnName +": " + dgData[riga, c].ToString() +"\r\n";
-					campiFilter += "  AND " + tab.Columns[c].ColumnName +" = '" + dgData[riga, c].ToString().Replace("'", "''") +"'\r\n";
+					campiTxt += tab.Columns[c].ColumnName +": " + Convert.ToString(dgData[riga, c]) +"\r\n";
+					if (dgData[riga, c] == null || Convert.IsDBNull(dgData[riga, c])) {
+						campiFilter += "  AND " + tab.Columns[c].ColumnName +" IS NULL\r\n";
+					}
+					else {
+						campiFilter += "  AND " + tab.Columns[c].ColumnName +" = '" + dgData[riga, c].ToString().Replace("'", "''") +"'\r\n";
+					}
 				}
 				campiTxt = "Sicuro di voler eliminare il recordo con i seguenti valori\r\n\r\n"+ campiTxt+ "\r\ne tutti i record collegati?";
 				DialogResult dres = MessageBox.Show(campiTxt, string.Empty, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
@@ -932,6 +939,7 @@ namespace PocketDB
 					// one string literal. Only the first matching row is removed.
 					DataRow rowTo = tab.Select(campiFilter.Substring(6))[0];
 					tab.Rows.Remove(rowTo);
+					this.stato = kbStatoApplicazione.Modificato;
 					// forza l'aggiornamento
 					dgData_CurrentCellChanged(null, null);
 				}
