@@ -49,7 +49,12 @@ namespace Tests
 		public void Click(MenuItem from, params string[] path) { Item(from, path).PerformClick(); Application.DoEvents(); }
 
 		public void Nuovo() { Click(Menu("miFile"), "Nuovo"); }
-		public void SaveAs(string file) { Answer(() => Click(Menu("miFile"), "Salva come..."), file); }
+		public void SaveAs(string file)
+		{
+			// The save dialog starts in the folder Mono last used, which may be gone.
+			Get<SaveFileDialog>("sfdFileDialog").InitialDirectory = Path.GetDirectoryName(file);
+			Answer(() => Click(Menu("miFile"), "Salva come..."), file);
+		}
 		public void Open(string file) { Answer(() => Click(Menu("miFile"), "Apri..."), file); }
 
 		/// <summary>Schema > Tabelle > Nuova..., then the table name typed.</summary>
@@ -117,7 +122,10 @@ namespace Tests
 			Answer(() => Menu("miDgDatiElimina").PerformClick(), answer);
 		}
 
-		/// <summary>Runs act; each answer is a DialogResult for a message box or a path for a file dialog.</summary>
+		/// <summary>
+		/// Runs act; each answer is a DialogResult for a message box or a path for a file dialog.
+		/// A box or dialog left over when the answers run out is cancelled, so the test fails rather than hangs.
+		/// </summary>
 		public void Answer(Action act, params object[] answers)
 		{
 			Queue<object> left = new Queue<object>(answers);
@@ -125,20 +133,21 @@ namespace Tests
 			t.Interval = 50;
 			t.Tick += delegate {
 				foreach (Form f in Application.OpenForms) {
-					if (!f.Visible || left.Count == 0) continue;
+					if (!f.Visible || f == F) continue;
+					object answer = left.Count > 0 ? left.Dequeue() : null;
 					if (f.GetType().Name == "MessageBoxForm") {
 						Seen.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
-						f.DialogResult = (DialogResult)left.Dequeue();
+						f.DialogResult = answer is DialogResult ? (DialogResult)answer : DialogResult.Cancel;
 						return;
 					}
-					foreach (string d in new[] { "ofdFileDialog", "sfdFileDialog" }) {
-						FileDialog fd = Get<FileDialog>(d);
-						if (Field(fd, "form") == f) {
-							((ComboBox)Field(fd, "fileNameComboBox")).Text = (string)left.Dequeue();
-							((Button)Field(fd, "openSaveButton")).PerformClick();
-							return;
-						}
-					}
+					FileDialog fd = Get<FileDialog>("ofdFileDialog");
+					if (Field(fd, "form") != f) fd = Get<FileDialog>("sfdFileDialog");
+					((ComboBox)Field(fd, "fileNameComboBox")).Text = answer as string;
+					Button b = (Button)Field(fd, answer is string ? "openSaveButton" : "cancelButton");
+					// Clicked after this tick, so that a box the dialog opens is answered too.
+					t.Stop();
+					f.BeginInvoke((Action)delegate { t.Start(); b.PerformClick(); });
+					return;
 				}
 			};
 			t.Start();
