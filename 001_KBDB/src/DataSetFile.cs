@@ -112,7 +112,11 @@ namespace KBDB
 					dsData = ReadSchema(r, ref sRecType);
 				}
 
+				// Rows come in the order the tables were made, so a child row may come before its parent:
+				// the relations' constraints are checked once all rows are in.
+				dsData.EnforceConstraints = false;
 				ReadData(r, sRecType);
+				dsData.EnforceConstraints = true;
 			}
 			finally 
 			{

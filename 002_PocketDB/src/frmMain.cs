@@ -1131,8 +1131,6 @@ namespace PocketDB
 			}
 			nuovo.ColumnName = this.txtTableColonna.Text;
 			string tipo = this.cmbTableTipoColonna.SelectedItem.ToString();
-			// Stringa is the fallback when the selected text matches none of the listed types.
-			nuovo.DataType = Type.GetType("System.String");
 			if (tipo == kbTipiColonneAccettati[0]) {
 				nuovo.DataType = Type.GetType("System.Boolean");
 			}
@@ -1350,6 +1348,7 @@ namespace PocketDB
 					colChild[nElem-1] = dsData.Tables[this.cmbRelazioneTab2.SelectedItem.ToString()].Columns[chk.Text];
 				}
 			}
+			int nRelazioni = dsData.Relations.Count;
 			try {
 				// The new relation is added under the temporary name cNuova before the old one is
 				// removed. If Add throws, the relation being edited stays untouched. Add also
@@ -1360,6 +1359,10 @@ namespace PocketDB
 			{
 				MessageBox.Show(ex.Message);
 				refresh = false;
+				// Add leaves the relation in the set when its foreign key is refused by the rows.
+				if (dsData.Relations.Count > nRelazioni) {
+					dsData.Relations.Remove(cNuova);
+				}
 			}
 			if (refresh) {
 				if (this.txtRelazioneNome.Tag.ToString() != string.Empty) {
