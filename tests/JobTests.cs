@@ -47,7 +47,13 @@ namespace Tests
 				Assert.Equal("Clienti2", ui.Get<TextBox>("txtTableColonna").Text);
 				ui.Edit("Nome", 4);
 				ui.Column("Vip", 0);
+				ui.Pick("Nuova...");
+				ui.Get<TextBox>("txtTableColonna").Text = "Note";
+				ui.Get<Button>("btnTableOK").PerformClick();
+				ui.Column("Peso", 2, false, true);
 				DataTable t = ui.Ds.Tables["Clienti"];
+				Assert.Equal(typeof(string), t.Columns["Note"].DataType);
+				Assert.True(t.Columns["Peso"].DataType == typeof(double) && !t.Columns["Peso"].AutoIncrement);
 				Assert.Equal(new[] { typeof(int), typeof(string), typeof(bool) }, new[] { t.Columns[0].DataType, t.Columns[1].DataType, t.Columns[2].DataType });
 				Assert.Equal("Id Nome Vip", t.Columns[0].ColumnName + " " + t.Columns[1].ColumnName + " " + t.Columns[2].ColumnName);
 				Assert.Equal(new[] { t.Columns["Id"] }, t.PrimaryKey);
@@ -63,17 +69,22 @@ namespace Tests
 			using (Ui ui = new Ui()) {
 				ui.Sample();
 				ui.Click(ui.Menu("miSchema"), "Tabelle", "Ordini", "Modifica...");
+				ui.Get<TextBox>("txtTableTabName").Text = "Clienti";
 				ui.Get<TextBox>("txtTableTabName").Text = "Vendite";
+				ui.Pick("Num");
+				ui.Edit("Numero", 3, true, true);
+				Assert.Equal(new[] { ui.Ds.Tables["Vendite"].Columns["Numero"] }, ui.Ds.Tables["Vendite"].PrimaryKey);
 				ui.Pick("Nota");
 				Assert.Equal(1, ui.Get<ComboBox>("cmbTableTipoColonna").SelectedIndex);
 				ui.Edit("Testo", 4);
-				ui.Pick("Num");
+				ui.Pick("Numero");
 				Assert.True(ui.Get<CheckBox>("chkTableInKey").Checked);
 				ui.Edit("Num", 3, false, true);
 				ui.Pick("Testo");
 				ui.Get<Button>("btnTableDel").PerformClick();
 				DataTable t = ui.Ds.Tables["Vendite"];
 				Assert.False(ui.Ds.Tables.Contains("Ordini"));
+				Assert.Equal(3, ui.Ds.Tables["Clienti"].Columns.Count);
 				Assert.Empty(t.PrimaryKey);
 				Assert.Equal(2, t.Columns.Count);
 				Assert.False(t.Columns.Contains("Nota") || t.Columns.Contains("Testo"));
@@ -103,6 +114,10 @@ namespace Tests
 				Assert.Equal(new[] { ui.Ds.Tables["Clienti"].Columns["Id"] }, r.ParentColumns);
 				Assert.Equal(new[] { ui.Ds.Tables["Ordini"].Columns["Cliente"] }, r.ChildColumns);
 				ui.Item(ui.Menu("miSchema"), "Relazioni", "ClientiOrdini");
+				ui.Click(ui.Menu("miSchema"), "Relazioni", "Nuova...");
+				ui.Get<TextBox>("txtRelazioneNome").Text = "X";
+				ui.Get<TextBox>("txtRelazioneNome").Text = "";
+				Assert.False(ui.Get<Panel>("panRelazioneDettaglio").Enabled);
 			}
 		}
 
@@ -111,12 +126,16 @@ namespace Tests
 		{
 			using (Ui ui = new Ui()) {
 				ui.Sample();
+				ui.NewRelation("OrdiniNum", "Ordini", new[] { "Num" }, "Ordini", new[] { "Cliente" });
 				ui.Click(ui.Menu("miSchema"), "Relazioni", "ClientiOrdini", "Modifica...");
 				Assert.True(ui.Get<Panel>("panRelazioneTab2").Controls[1].Text == "Cliente" && ((CheckBox)ui.Get<Panel>("panRelazioneTab2").Controls[1]).Checked);
 				ui.Tick("panRelazioneTab2", "Num");
+				ui.Get<TextBox>("txtRelazioneNome").Text = "OrdiniNum";
+				ui.Get<TextBox>("txtRelazioneNome").Text = "CO";
 				ui.Get<Button>("btnRelazioneOk").PerformClick();
-				Assert.Single(ui.Ds.Relations);
-				Assert.Equal("Num", ui.Ds.Relations["ClientiOrdini"].ChildColumns[0].ColumnName);
+				Assert.Equal(2, ui.Ds.Relations.Count);
+				Assert.Equal("Num", ui.Ds.Relations["CO"].ChildColumns[0].ColumnName);
+				Assert.Equal("Cliente", ui.Ds.Relations["OrdiniNum"].ChildColumns[0].ColumnName);
 			}
 		}
 
@@ -185,6 +204,13 @@ namespace Tests
 				Assert.Single(ui.Ds.Tables["Ordini"].Rows);
 				ui.Delete(0, DialogResult.Yes);
 				Assert.Empty(ui.Ds.Tables["Clienti"].Rows);
+				ui.NewTable("Note");
+				ui.Column("Testo libero", 4);
+				ui.Dati("Note");
+				ui.NewRecord();
+				ui.Type(0, 0, "a");
+				ui.Delete(0, DialogResult.Yes);
+				Assert.Empty(ui.Ds.Tables["Note"].Rows);
 			}
 		}
 
@@ -244,6 +270,15 @@ namespace Tests
 				ui.NewRecord();
 				ui.Type(0, 1, "Verdi");
 				ui.Click(ui.Menu("miFile"), "Salva");
+				string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+				Directory.CreateDirectory(folder);
+				ui.SaveAs(Path.Combine(folder, "a.pdb"));
+				Directory.Delete(folder, true);
+				ui.Dati("Clienti");
+				ui.Type(0, 1, "Neri");
+				ui.Answer(() => ui.Click(ui.Menu("miFile"), "Salva"), DialogResult.OK);
+				Assert.StartsWith("Impossibile salvare il file.", ui.Seen[0]);
+				Assert.Equal(PocketDB.frmMain.kbStatoApplicazione.Modificato, ui.F.stato);
 			}
 			DataSetFile f = new DataSetFile();
 			f.loadFile(file);
@@ -311,6 +346,16 @@ namespace Tests
 			Assert.Equal(size, new FileInfo(whole).Length);
 			g.saveFile(whole, new DataSet());
 			Assert.Equal(0, new FileInfo(whole).Length);
+			ds.Tables["T"].Rows.Add(8);
+			ds.AcceptChanges();
+			ds.Tables["T"].Rows[0].Delete();
+			g.saveFile(whole, ds);
+			using (new FileStream(whole, FileMode.Open, FileAccess.Read, FileShare.Read)) {
+				g = new DataSetFile();
+				g.loadFile(whole);
+			}
+			Assert.Equal(new object[] { 7, 8 }, new[] { g.dsData.Tables["T"].Rows[0][0], g.dsData.Tables["T"].Rows[1][0] });
+			Assert.ThrowsAny<IOException>(() => g.saveFile(Path.Combine(whole, "x.pdb")));
 		}
 	}
 }

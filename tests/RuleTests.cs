@@ -25,6 +25,7 @@ namespace Tests
 				ui.SaveAs(file);
 				ui.Click(ui.Menu("miFile"), "Chiudi");
 				ui.Open(file);
+				Assert.True(ui.Ds.EnforceConstraints);
 				DataTable a = ui.Ds.Tables["A"], b = ui.Ds.Tables["B"];
 				Assert.Equal(new[] { a.Columns["K1"], a.Columns["K2"] }, a.PrimaryKey);
 				Assert.Equal(new[] { b.Columns["Z"] }, b.PrimaryKey);

@@ -91,7 +91,7 @@ namespace KBDB
 			bool bDataSet;
 			string sRecType = "";
 
-			f = new FileStream(fileName, FileMode.Open);
+			f = new FileStream(fileName, FileMode.Open, FileAccess.Read);
 			r = new BinaryReader(f);
 
 			// With an existing dsData, the file is taken to hold rows only, as saveOnlyDataFile
@@ -113,15 +113,16 @@ namespace KBDB
 				}
 
 				// Rows come in the order the tables were made, so a child row may come before its parent:
-				// the relations' constraints are checked once all rows are in.
+				// the relations' constraints are checked once the reading ends, also when ReadData
+				// ends a file with no rows by reading past its end.
 				dsData.EnforceConstraints = false;
 				ReadData(r, sRecType);
-				dsData.EnforceConstraints = true;
 			}
 			finally 
 			{
 				r.Close();
 				f.Close();
+				dsData.EnforceConstraints = true;
 			}
 		}
 
@@ -141,6 +142,7 @@ namespace KBDB
 				}
 				catch(Exception ex) 
 				{				
+					throw;
 				}
 			}
 		}
@@ -157,6 +159,7 @@ namespace KBDB
 				}
 				catch(Exception ex) 
 				{				
+					throw;
 				}
 			}
 		}
@@ -176,6 +179,7 @@ namespace KBDB
 			}
 			catch(Exception ex) 
 			{				
+				throw;
 			}
 		}
 
@@ -193,6 +197,7 @@ namespace KBDB
 				}
 				catch(Exception ex) 
 				{				
+					throw;
 				}
 			}
 		}
@@ -209,6 +214,7 @@ namespace KBDB
 				}
 				catch(Exception ex) 
 				{				
+					throw;
 				}
 			}
 		}
@@ -224,6 +230,7 @@ namespace KBDB
 			}
 			catch(Exception ex) 
 			{				
+				throw;
 			}
 		}
 
@@ -649,8 +656,8 @@ namespace KBDB
 		}
 		
 		/// <summary>
-		/// Tables with no rows are skipped. Each cell is written as its column name and the
-		/// ToString text of its value, so DBNull becomes an empty string.
+		/// Tables with no rows are skipped, and so are rows marked deleted. Each cell is written
+		/// as its column name and the ToString text of its value, so DBNull becomes an empty string.
 		/// </summary>
 		private void SaveData(BinaryWriter w)
 		{
@@ -663,6 +670,8 @@ namespace KBDB
 
 					foreach ( DataRow drTemp in dtTemp.Rows)
 					{
+						if ( drTemp.RowState == DataRowState.Deleted )
+							continue;
 						w.Write( "RW" );
 
 						foreach ( DataColumn dcTemp in dtTemp.Columns)

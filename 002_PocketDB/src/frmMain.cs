@@ -738,12 +738,19 @@ namespace PocketDB
 				}
 
 
-				// carica le combo per le tabelle della relazione
-				this.cmbRelazioneTab1.Items.Clear();
-				this.cmbRelazioneTab2.Items.Clear();
-				foreach (DataTable tab in dsData.Tables) {
-					this.cmbRelazioneTab1.Items.Add(tab.TableName);
-					this.cmbRelazioneTab2.Items.Add(tab.TableName);
+				// carica le combo per le tabelle della relazione, solo se le tabelle sono cambiate:
+				// così una relazione aperta tiene le tabelle scelte e le colonne spuntate
+				bool uguali = (this.cmbRelazioneTab1.Items.Count == dsData.Tables.Count);
+				for (int i=0; uguali && i<dsData.Tables.Count; i++) {
+					uguali = (this.cmbRelazioneTab1.Items[i].ToString() == dsData.Tables[i].TableName);
+				}
+				if (!uguali) {
+					this.cmbRelazioneTab1.Items.Clear();
+					this.cmbRelazioneTab2.Items.Clear();
+					foreach (DataTable tab in dsData.Tables) {
+						this.cmbRelazioneTab1.Items.Add(tab.TableName);
+						this.cmbRelazioneTab2.Items.Add(tab.TableName);
+					}
 				}
 			}
 		}
@@ -824,7 +831,13 @@ namespace PocketDB
 		private void miSalva_Click(object sender, System.EventArgs e)
 		{
 			KBDB.DataSetFile data = new KBDB.DataSetFile();
-			data.saveFile(this.nomeFile, dsData);
+			try {
+				data.saveFile(this.nomeFile, dsData);
+			}
+			catch (Exception ex) {
+				MessageBox.Show("Impossibile salvare il file.\r\n" + ex.Message);
+				return;
+			}
 			data = null;
 			// Returning to Caricato after a save re-enables Salva and hides the open panel.
 			this.stato = kbStatoApplicazione.Caricato;
@@ -924,19 +937,22 @@ namespace PocketDB
 				for (int c=0; c<tab.Columns.Count; c++) {
 					campiTxt += tab.Columns[c].ColumnName +": " + Convert.ToString(dgData[riga, c]) +"\r\n";
 					if (dgData[riga, c] == null || Convert.IsDBNull(dgData[riga, c])) {
-						campiFilter += "  AND " + tab.Columns[c].ColumnName +" IS NULL\r\n";
+						campiFilter += "  AND [" + tab.Columns[c].ColumnName +"] IS NULL\r\n";
 					}
 					else {
-						campiFilter += "  AND " + tab.Columns[c].ColumnName +" = '" + dgData[riga, c].ToString().Replace("'", "''") +"'\r\n";
+						campiFilter += "  AND [" + tab.Columns[c].ColumnName +"] = '" + dgData[riga, c].ToString().Replace("'", "''") +"'\r\n";
 					}
 				}
 				campiTxt = "Sicuro di voler eliminare il recordo con i seguenti valori\r\n\r\n"+ campiTxt+ "\r\ne tutti i record collegati?";
 				DialogResult dres = MessageBox.Show(campiTxt, string.Empty, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
 				if (dres == DialogResult.Yes) {
 					// Substring(6) strips the leading "  AND " (two spaces, AND, space) of the
-					// first condition. For example, with Id=3 and Nome=O'Neil the filter is "Id =
-					// '3'\r\n  AND Nome = 'O''Neil'\r\n". Quotes are doubled so the value stays
-					// one string literal. Only the first matching row is removed.
+					// first condition. For example, with Id=3 and Nome=O'Neil the filter is "[Id] =
+					// '3'\r\n  AND [Nome] = 'O''Neil'\r\n". Quotes are doubled so the value stays
+					// one string literal, and brackets let a column name hold spaces. Only the first
+					// matching row is removed. The grid's edit is ended first, so that a value
+					// just typed is in the row that Select searches.
+					this.dgData.BindingContext[tab].EndCurrentEdit();
 					DataRow rowTo = tab.Select(campiFilter.Substring(6))[0];
 					tab.Rows.Remove(rowTo);
 					this.stato = kbStatoApplicazione.Modificato;
@@ -1018,7 +1034,12 @@ namespace PocketDB
 			else {
 				this.cmbTableColonna.Enabled = true;
 				if (this.txtTableTabName.Tag.ToString() != string.Empty) {
-					this.txtTableTabName.Tag = dsData.Tables[this.txtTableTabName.Tag.ToString()].TableName = this.txtTableTabName.Text;
+					try {
+						this.txtTableTabName.Tag = dsData.Tables[this.txtTableTabName.Tag.ToString()].TableName = this.txtTableTabName.Text;
+					}
+					catch (DuplicateNameException) {
+						// a name another table has, passed while typing: the table keeps its last name
+					}
 				}
 				else {
 					// controlla l'esistenza della tabella con quel nome
@@ -1130,7 +1151,8 @@ namespace PocketDB
 				nuovo = tab.Columns[this.cmbTableColonna.SelectedItem.ToString()];
 			}
 			nuovo.ColumnName = this.txtTableColonna.Text;
-			string tipo = this.cmbTableTipoColonna.SelectedItem.ToString();
+			// With no type chosen, tipo is empty and the column keeps its type (Stringa for a new one).
+			string tipo = Convert.ToString(this.cmbTableTipoColonna.SelectedItem);
 			if (tipo == kbTipiColonneAccettati[0]) {
 				nuovo.DataType = Type.GetType("System.Boolean");
 			}
@@ -1146,14 +1168,14 @@ namespace PocketDB
 			if (tipo == kbTipiColonneAccettati[4]) {
 				nuovo.DataType = Type.GetType("System.String");
 			}
-			nuovo.AutoIncrement = this.chkTableAutoIncr.Checked;
+			nuovo.AutoIncrement = this.chkTableAutoIncr.Checked && tipo == kbTipiColonneAccettati[3];
 			//
 			// CHIAVI
 			//
 			if (this.chkTableInKey.Checked) {
 				int i = 0;
 				for (i=0; i<tab.PrimaryKey.Length; i++) {
-					if (tab.PrimaryKey[i].ColumnName == this.cmbTableColonna.SelectedItem.ToString()) {
+					if (tab.PrimaryKey[i] == nuovo) {
 						tab.PrimaryKey[i].ColumnName = this.txtTableColonna.Text;
 						break;
 					}
@@ -1176,7 +1198,7 @@ namespace PocketDB
 					DataColumn[] newChiavi = new DataColumn[tab.PrimaryKey.Length ];
 					int indice = 0;
 					foreach (DataColumn key in tab.PrimaryKey) {
-						if (key.ColumnName == this.cmbTableColonna.SelectedItem.ToString()) {
+						if (key == nuovo) {
 							cancellata = true;
 							// Setting PrimaryKey makes its columns non-nullable. A column taken
 							// out of the key is allowed to hold nulls again.
@@ -1227,7 +1249,7 @@ namespace PocketDB
 		/// <summary>
 		/// The name is set before the combos are selected because its TextChanged handler sets
 		/// ModificaSchema, and that rebuilds (clears and refills) cmbRelazioneTab1 and
-		/// cmbRelazioneTab2.
+		/// cmbRelazioneTab2 when the table names have changed.
 		/// </summary>
 		private void caricaSchemaRelazione(string relationName)
 		{
@@ -1298,14 +1320,19 @@ namespace PocketDB
 		private void txtRelazioneNome_TextChanged(object sender, System.EventArgs e)
 		{
 			if (this.txtRelazioneNome.Text.Trim() == string.Empty) {
-				this.panRelazioneDettaglio.Enabled = true;
+				this.panRelazioneDettaglio.Enabled = false;
 				// imposto il tag per fare in modo che l'inserimento della relazione rinomini quella precedente.
 				this.txtRelazioneNome.Tag = string.Empty;
 			}
 			else {
 				this.panRelazioneDettaglio.Enabled = true;
 				if (this.txtRelazioneNome.Tag.ToString() != string.Empty) {
-					this.txtRelazioneNome.Tag = dsData.Relations[this.txtRelazioneNome.Tag.ToString()].RelationName = this.txtRelazioneNome.Text;
+					try {
+						this.txtRelazioneNome.Tag = dsData.Relations[this.txtRelazioneNome.Tag.ToString()].RelationName = this.txtRelazioneNome.Text;
+					}
+					catch (DuplicateNameException) {
+						// a name another relation has, passed while typing: the relation keeps its last name
+					}
 				}
 				else {
 					// controlla l'esistenza della relazione con quel nome
