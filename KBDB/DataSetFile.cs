@@ -4,8 +4,8 @@
  * records, and always writes a data section of DT and RW records in which each cell is its column
  * name followed by its value text. Loading reads the layout into a new DataSet only when dsData is
  * null; otherwise it adds rows to the tables already there. The public methods set fileName and
- * dsData, which the private routines share, and they discard exceptions raised while reading or
- * writing.
+ * dsData, which the private routines share. Loading discards exceptions raised while reading;
+ * saving passes them on.
  */
 using System;
 using System.Data;
@@ -66,7 +66,7 @@ namespace KBDB
 			{
 				ReadFile();
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{				
 			}
 		}
@@ -78,7 +78,7 @@ namespace KBDB
 			{
 				ReadFile();
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{				
 			}
 		}
@@ -136,14 +136,7 @@ namespace KBDB
 			// file is left unchanged.
 			if (fileName != "" && dsData.Tables.Count != 0)
 			{
-				try 
-				{
-					SalvaFile(false);
-				}
-				catch(Exception ex) 
-				{				
-					throw;
-				}
+				SalvaFile(false);
 			}
 		}
 
@@ -153,14 +146,7 @@ namespace KBDB
 
 			if (dsData.Tables.Count > 0)
 			{
-				try 
-				{
-					SalvaFile(false);
-				}
-				catch(Exception ex) 
-				{				
-					throw;
-				}
+				SalvaFile(false);
 			}
 		}
 
@@ -173,14 +159,7 @@ namespace KBDB
 			fileName = file;
 			dsData = ds;
 
-			try 
-			{
-				SalvaFile(false);
-			}
-			catch(Exception ex) 
-			{				
-				throw;
-			}
+			SalvaFile(false);
 		}
 
 		/// <summary>
@@ -191,14 +170,7 @@ namespace KBDB
 		{
 			if (fileName != "" && dsData.Tables.Count != 0)
 			{
-				try 
-				{
-					SalvaFile(true);
-				}
-				catch(Exception ex) 
-				{				
-					throw;
-				}
+				SalvaFile(true);
 			}
 		}
 
@@ -208,14 +180,7 @@ namespace KBDB
 
 			if (dsData.Tables.Count > 0)
 			{
-				try 
-				{
-					SalvaFile(true);
-				}
-				catch(Exception ex) 
-				{				
-					throw;
-				}
+				SalvaFile(true);
 			}
 		}
 
@@ -224,14 +189,7 @@ namespace KBDB
 			fileName = file;
 			dsData = ds;
 
-			try 
-			{
-				SalvaFile(true);
-			}
-			catch(Exception ex) 
-			{				
-				throw;
-			}
+			SalvaFile(true);
 		}
 
 		private void SalvaFile(bool onlyData)
@@ -274,21 +232,20 @@ namespace KBDB
 		/// collects the pending key or parent columns, growing one slot at a time with aPKeys as a
 		/// copy buffer. aPKeys later holds a relation's child columns. A pending list is applied at
 		/// the next TAB or RELTM, or at the end. It becomes the current table's primary key while
-		/// no relation has been read (sPField empty), and otherwise becomes the previous relation.
+		/// no relation has been read (sRelTable empty), and otherwise becomes the previous relation.
 		/// </summary>
 		private DataSet ReadSchema(BinaryReader r, ref string sRecType)
 		{
 			DataSet    dsTemp;
 			DataTable  tabCur = new DataTable();
 			DataColumn colCur;
-			Type       DT;
 
 			DataColumn[] aKeys = null, aPKeys = null;
 			int iKeys = 0, iPKeys = 0;
 			string  LastTag = "";
 
 			string TagRead;
-			string sPField = "", sRelation="";
+			string sRelTable = "", sRelation="";
 
 			dsTemp = new DataSet();
 
@@ -312,8 +269,7 @@ namespace KBDB
 						colCur.ColumnName = r.ReadString();
 						// The type was written as its full name, such as System.Int32, which
 						// Type.GetType resolves for framework types.
-						DT = Type.GetType(r.ReadString());
-						colCur.DataType = DT;
+						colCur.DataType = Type.GetType(r.ReadString());
 						colCur.AutoIncrement = r.ReadBoolean();
 						break;
 
@@ -349,7 +305,7 @@ namespace KBDB
 						// parent and child columns.
 						if (iKeys > 0)
 						{
-							if (sPField == "")
+							if (sRelTable == "")
 							{
 								tabCur.PrimaryKey = aKeys;
 							}
@@ -363,10 +319,10 @@ namespace KBDB
 						aKeys = new DataColumn[iKeys];
 
 						LastTag = TagRead;
-						// sPField now names the parent table, and the untagged tokens that follow
+						// sRelTable now names the parent table, and the untagged tokens that follow
 						// are its column names.
 						sRelation = r.ReadString();
-						sPField = r.ReadString();
+						sRelTable = r.ReadString();
 						break;
 
 					case "RELTD":
@@ -389,12 +345,12 @@ namespace KBDB
 						iKeys = 0;
 
 						LastTag = TagRead;
-						sPField = r.ReadString();
+						sRelTable = r.ReadString();
 						break;
 
 					default:
 						// Untagged tokens are relation column names, looked up in the table
-						// sPField names. Before any relation, they are ignored.
+						// sRelTable names. Before any relation, they are ignored.
 						switch (LastTag)
 						{
 							case "RELTM":
@@ -410,13 +366,13 @@ namespace KBDB
 								{
 									aKeys[iPKeys] = aPKeys[iPKeys];
 								}
-								aKeys[iKeys - 1] = dsTemp.Tables[sPField].Columns[TagRead];
+								aKeys[iKeys - 1] = dsTemp.Tables[sRelTable].Columns[TagRead];
 								break;
 
 							case "RELTD":
 								// For parent columns (A,B), aPKeys has length 2. Child columns X
 								// then Y fill slots 0 and 1 while iKeys counts back up to 2.
-								aPKeys[iKeys] = dsTemp.Tables[sPField].Columns[TagRead];
+								aPKeys[iKeys] = dsTemp.Tables[sRelTable].Columns[TagRead];
 								iKeys++;
 								break;
 						}
@@ -437,7 +393,7 @@ namespace KBDB
 			}
 			if (iKeys > 0)
 			{
-				if (sPField == "")
+				if (sRelTable == "")
 				{
 					tabCur.PrimaryKey = aKeys;
 				}
