@@ -9,7 +9,7 @@ using System.IO;
 namespace PocketDB
 {
 	/// <summary>
-	/// Summary description for Form1.
+	/// The main window: File, Dati and Schema menus over one panel each for data, tables and relations.
 	/// </summary>
 	public class frmMain : System.Windows.Forms.Form
 	{
@@ -397,7 +397,7 @@ namespace PocketDB
 			// 
 			// dgData
 			// 
-			this.dgData.BackgroundColor = System.Drawing.Color.FromArgb(((System.Byte)(128)), ((System.Byte)(128)), ((System.Byte)(128)));
+			this.dgData.BackgroundColor = System.Drawing.Color.FromArgb(128, 128, 128);
 			this.dgData.ContextMenu = this.cmDgDati;
 			this.dgData.Location = new System.Drawing.Point(0, 0);
 			this.dgData.Name = "dgData";
@@ -922,7 +922,7 @@ namespace PocketDB
 			tab.Rows.Add(riga);
 			this.stato = kbStatoApplicazione.Modificato;
 			// Moves the grid to the row just added, which is always the last one.
-			dgData.CurrentRowIndex = ((DataTable) dgData.DataSource).Rows.Count-1;
+			dgData.CurrentRowIndex = tab.Rows.Count-1;
 							
 		}
 
@@ -1043,8 +1043,8 @@ namespace PocketDB
 				}
 				else {
 					// controlla l'esistenza della tabella con quel nome
-					if (dsData.Tables.Contains(this.txtTableTabName.Text.ToString())) {
-						this.txtTableTabName.Tag = dsData.Tables[this.txtTableTabName.Text.ToString()].TableName = this.txtTableTabName.Text;
+					if (dsData.Tables.Contains(this.txtTableTabName.Text)) {
+						this.txtTableTabName.Tag = dsData.Tables[this.txtTableTabName.Text].TableName = this.txtTableTabName.Text;
 					}
 					else {
 						// come se fosse cliccato su nuovo!
@@ -1139,7 +1139,7 @@ namespace PocketDB
 		private void btnTableOK_Click(object sender, System.EventArgs e)
 		{
 			// confermo l'edit
-			DataColumn nuovo = new DataColumn();
+			DataColumn nuovo;
 			DataTable tab = this.dsData.Tables[this.txtTableTabName.Text];
 			if (this.cmbTableColonna.SelectedItem.ToString() == cNuova) {
 				// An existing column is edited in place. A new one is added with a default name
@@ -1380,7 +1380,7 @@ namespace PocketDB
 				// The new relation is added under the temporary name cNuova before the old one is
 				// removed. If Add throws, the relation being edited stays untouched. Add also
 				// fails if a relation named cNuova already exists.
-				dsData.Relations.Add("Nuova...", colMaster, colChild);
+				dsData.Relations.Add(cNuova, colMaster, colChild);
 			}
 			catch (Exception ex)
 			{
